@@ -191,7 +191,7 @@ namespace GunMod
                         else
                         {
                             CategoryHandler.AssociateDefAndCategory(guns[i], toRemove);
-                            removeList.Add(newCategory);
+                            removeList.Add(categoryIdentifier + newCategory);
                         }
                         
                     }

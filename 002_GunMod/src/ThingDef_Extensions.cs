@@ -33,11 +33,12 @@ namespace GunMod
                         {
                             Bill bill = thingWithBills.BillStack[i];
                             // Bills whose recipe is no longer offered by this building are
-                            // deleted; the index is not adjusted after a delete, so the following
-                            // bill shifts into the slot just checked.
+                            // deleted; the index steps back after a delete, so the following
+                            // bill, shifted into the slot just checked, is checked too.
                             if (!recipes.Exists(r => bill.recipe == r))
                             {
                                 thingWithBills.BillStack.Delete(bill);
+                                i--;
                             }
                         }
                     }

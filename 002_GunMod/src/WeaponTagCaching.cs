@@ -46,7 +46,7 @@ namespace GunMod
             // Joins all but the first missing tag, then appends the localized "and" word and the
             // first one, e.g. "A, B and C"; with none it returns null.
             if (MissingTags != null && MissingTags.Count() > 1)
-                return string.Join(", ", MissingTags.Except(MissingTags.FirstOrDefault()).ToArray()) + " " + "AndLower".Translate() + " " + MissingTags.FirstOrDefault();
+                return string.Join(", ", MissingTags.Skip(1).ToArray()) + " " + "AndLower".Translate() + " " + MissingTags.FirstOrDefault();
             else
                 return MissingTags.FirstOrDefault();
         }

@@ -29,7 +29,7 @@ namespace SmokeTrails
         {
             // Position i ticks back along the straight origin-destination line, so puffs land
             // slightly behind the shell.
-            Vector3 current = (this.destination - this.origin) * (1.0f - (float)(this.ticksToImpact - i) / (float)this.StartingTicksToImpact);
+            Vector3 current = (this.destination - this.origin) * (1.0f - (float)(this.ticksToImpact + i) / (float)this.StartingTicksToImpact);
             return this.origin + current + Vector3.up * this.def.Altitude;
         }
 
