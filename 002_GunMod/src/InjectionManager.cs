@@ -105,9 +105,11 @@ namespace GunMod
         {
             // Skips the costly tree moves when the requested mode is already active.
             var needsChange = !(displayCategorized == overallCategorization);
+            // Empty categories are shown and hidden anew on every call, since the predicate decides
+            // which are empty.
+            ResetEmptyCategoryList();
             if (needsChange)
             {
-                ResetEmptyCategoryList();
                 categorizables.All(coreCategory =>
                 {
                     // GetNamed logs an error if the shadow category is missing;
@@ -137,9 +139,9 @@ namespace GunMod
                     ThingCategoryNodeDatabase_Extension.SetNestLevelRecursive(coreCategory.treeNode, coreCategory.treeNode.nestDepth);
                     return true;
                 });
-                HideEmptyCategories(predicate);
                 overallCategorization = displayCategorized;
             }
+            HideEmptyCategories(predicate);
             // Category counts are built on the first call even when no mode change occurred.
             if (needsChange || !initialCategorization)
             {
