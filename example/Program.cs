@@ -29,10 +29,10 @@ namespace Example
             HugsLibController.OpenModSettings();
             Console.WriteLine("== Settings page ==\n" + Host.Screen());
             Host.Click("Open weapon list");
+            Console.WriteLine("\n== Weapon list opened ==\n" + Host.Screen());
             Host.Click("+ Ranged");
-            Console.WriteLine("\n== Weapon list opened, ranged weapons opened ==\n" + Host.Screen());
             Host.Click("Bolt-action rifle");
-            Console.WriteLine("\n== Weapon list after disallowing the bolt-action rifle ==\n" + Host.Screen());
+            Console.WriteLine("\n== Ranged weapons opened, bolt-action rifle disallowed ==\n" + Host.Screen());
             Host.CloseTopWindow();
             Host.CloseTopWindow();
             ThingDef rifle = DefDatabase<ThingDef>.GetNamed("Gun_BoltActionRifle");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using HugsLib.Settings;
@@ -48,7 +49,7 @@ namespace GunMod
             catCount = CountUnderCategories(Allows);
         }
 
-        private static DefMap<ThingCategoryDef, int> CountUnderCategories(System.Func<ThingDef, bool> predicate)
+        private static DefMap<ThingCategoryDef, int> CountUnderCategories(Func<ThingDef, bool> predicate)
         {
             DefMap<ThingCategoryDef, int> counts = new DefMap<ThingCategoryDef, int>();
             foreach (ThingCategoryDef cat in DefDatabase<ThingCategoryDef>.AllDefs)

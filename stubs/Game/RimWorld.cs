@@ -1,5 +1,6 @@
 // Stand-in for the game's RimWorld namespace: work tables and bills, the weapon generator's list,
 // motes, messages and the DefOf fields that the mods read.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -105,7 +106,7 @@ namespace RimWorld
         public static void Message(string text, MessageTypeDef def, bool historical = true)
         {
             Shown.Add(text);
-            Log.Message($"Message ({def.defName}): {text}");
+            Console.WriteLine($"[Message] {text}");
         }
     }
 }

@@ -212,10 +212,6 @@ namespace Verse
 
         public static void Add(T def)
         {
-            if (defsByName.TryGetValue(def.defName, out T old))
-            {
-                defsList.Remove(old);
-            }
             defsList.Add(def);
             defsByName[def.defName] = def;
         }

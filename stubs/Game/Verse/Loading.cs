@@ -72,15 +72,15 @@ namespace Verse
         /// </summary>
         private static void BuildImpliedData()
         {
-            foreach (ThingCategoryDef cat in DefDatabase<ThingCategoryDef>.AllDefs.Where(x => x.treeNode == null))
+            foreach (ThingCategoryDef cat in DefDatabase<ThingCategoryDef>.AllDefs)
             {
                 cat.treeNode = new TreeNode_ThingCategory(cat) { nestDepth = cat.Parents.Count() };
                 cat.parent?.childCategories.Add(cat);
             }
             foreach (ThingDef def in DefDatabase<ThingDef>.AllDefs.ToList())
             {
-                def.thingCategories?.Where(x => !x.childThingDefs.Contains(def)).ToList().ForEach(x => x.childThingDefs.Add(def));
-                if (def.recipeMaker != null && DefDatabase<RecipeDef>.GetNamedSilentFail($"Make_{def.defName}") == null)
+                def.thingCategories?.ForEach(x => x.childThingDefs.Add(def));
+                if (def.recipeMaker != null)
                 {
                     DefDatabase<RecipeDef>.Add(new RecipeDef
                     {
