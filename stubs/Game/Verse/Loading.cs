@@ -14,7 +14,6 @@ namespace Verse
     public class ModContentPack
     {
         public string Name;
-        public string RootDir;
         public List<Def> AllDefs = new List<Def>();
         public List<Assembly> assemblies = new List<Assembly>();
     }
@@ -34,7 +33,7 @@ namespace Verse
         {
             foreach (string folder in folders)
             {
-                ModContentPack pack = new ModContentPack { Name = Path.GetFileName(Path.GetFullPath(folder).TrimEnd('/')), RootDir = folder };
+                ModContentPack pack = new ModContentPack { Name = Path.GetFileName(Path.GetFullPath(folder).TrimEnd('/')) };
                 RunningMods.Add(pack);
                 foreach (string project in Directory.GetFiles(folder, "*.csproj"))
                 {
