@@ -59,6 +59,7 @@ namespace Tests
             Assert.Equal(new[] { Thing("Gun_Autopistol") }, ranged.DescendantThingDefs(x => true, x => x == pistols));
             Assert.Equal(new[] { ranged, pistols }, ranged.EffectiveCategoryDefs(x => x.defName == "Gun_Autopistol", x => true));
             Assert.Equal(new[] { launchers }, launchers.EffectiveCategoryDefs(x => false, x => true));
+            Assert.Equal(new[] { weapons }, weapons.EffectiveCategoryDefs(x => true, x => x != ranged));
         }
 
         [Fact]

@@ -208,6 +208,8 @@ namespace Tests
             Pawn wielder = (Pawn)ThingMaker.MakeThing(Thing("Human"));
             wielder.equipment.Primary = (ThingWithComps)ThingMaker.MakeThing(chargeRifle);
             Find.WorldPawns.AllPawnsAliveOrDead.AddRange(new[] { carrier, wielder });
+            Pawn colonist = (Pawn)Host.Spawn("Human", new IntVec3(5, 0, 5), map);
+            colonist.equipment.Primary = (ThingWithComps)ThingMaker.MakeThing(chargeRifle);
 
             Host.Click("Open weapon list");
             Host.Click("Charge rifle");
@@ -217,8 +219,8 @@ namespace Tests
             Assert.Contains(Host.Drawn, x => x.Text.StartsWith("Armed") && x.Color == Color.red);
             Host.CloseTopWindow();
 
-            Assert.Equal((true, 0, null), (onGround.Destroyed, carrier.inventory.innerContainer.Count, wielder.equipment.Primary));
-            Assert.Equal("Message: Destroyed 3 disallowed weapons: 1 on maps, 1 in inventories, 1 equipped.", Log.Lines.Last());
+            Assert.Equal((true, 0, null, null), (onGround.Destroyed, carrier.inventory.innerContainer.Count, wielder.equipment.Primary, colonist.equipment.Primary));
+            Assert.Equal("Message: Destroyed 4 disallowed weapons: 1 on maps, 1 in inventories, 2 equipped.", Log.Lines.Last());
             HugsLibController.OpenModSettings();
             Assert.DoesNotContain("Armed", Host.Screen());
         }

@@ -339,7 +339,7 @@ namespace GunMod
                 }
 
                 // destroy things in other's inventory and equipment
-                List<Pawn> toSearch = Find.WorldPawns.AllPawnsAliveOrDead;
+                List<Pawn> toSearch = Find.WorldPawns.AllPawnsAliveOrDead.Concat(Find.Maps.SelectMany(y => y.mapPawns.AllPawns)).ToList();
                 foreach (Pawn pawn in toSearch)
                 {
                     if ((pawn.inventory != null) && (pawn.inventory.innerContainer != null) && pawn.inventory.innerContainer.Contains(x))

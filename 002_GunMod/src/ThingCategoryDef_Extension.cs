@@ -64,13 +64,13 @@ namespace GunMod
         }
 
         /// <summary>
-        /// Keeps only branches that hold at least one matching def somewhere below. The root is
+        /// Keeps only branches that pass categoryPredicate and hold a matching def below. The root is
         /// still yielded even when empty. Each child re-walks its whole subtree, so cost grows with
         /// tree depth.
         /// </summary>
         public static IEnumerable<ThingCategoryDef> EffectiveCategoryDefs(this ThingCategoryDef def, Func<ThingDef, bool> defPredicate, Func<ThingCategoryDef, bool> categoryPredicate)
         {
-            foreach (var cat in def.ThisAndDescendantCategoryDefs(x => x.ThisAndDescendantThingDefs(defPredicate, categoryPredicate).Any()))
+            foreach (var cat in def.ThisAndDescendantCategoryDefs(x => categoryPredicate(x) && x.ThisAndDescendantThingDefs(defPredicate, categoryPredicate).Any()))
             {
                 yield return cat;
             }

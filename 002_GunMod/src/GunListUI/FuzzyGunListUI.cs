@@ -46,6 +46,7 @@ namespace GunMod.GunListUI
             // The listing is given an oversized rect and relies on the scroll view for clipping.
             Rect viewRect = new Rect(0, 0, 9999, 9999);
             Listing_TreeFuzzyGunList listing = new Listing_TreeFuzzyGunList(viewRect, gunList, parentList);
+            listing.Begin(viewRect);
             listing.ColumnWidth = (rect.width - 24);
             TreeNode_ThingCategory root = DefDatabase<ThingCategoryDef>.GetNamed("Weapons", true).treeNode;     // Getting the root node for the ThingCategoryDef tree
             listing.DoCategoryChildren(root, 0, ref anyChanges, openMask, ref inFocus);  // Drawing the gunList

@@ -168,8 +168,17 @@ namespace Verse
 
         public float CurHeight => curY;
 
+        /// <summary>
+        /// Opens a GUI group at the rect; End closes it.
+        /// </summary>
+        public void Begin(Rect rect)
+        {
+            GUI.BeginGroup(rect);
+        }
+
         public virtual void End()
         {
+            GUI.EndGroup();
         }
     }
 

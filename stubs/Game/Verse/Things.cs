@@ -103,12 +103,29 @@ namespace Verse
         public ListerThings listerThings = new ListerThings();
         public ListerBuildings listerBuildings = new ListerBuildings();
         public MoteCounter moteCounter;
+        public MapPawns mapPawns;
 
         public Map(IntVec3 size)
         {
             Size = size;
             moteCounter = new MoteCounter(this);
+            mapPawns = new MapPawns(this);
         }
+    }
+
+    /// <summary>
+    /// The pawns spawned on a map; world pawns are the ones off every map.
+    /// </summary>
+    public class MapPawns
+    {
+        private readonly Map map;
+
+        public MapPawns(Map map)
+        {
+            this.map = map;
+        }
+
+        public List<Pawn> AllPawns => map.listerThings.AllThings.OfType<Pawn>().ToList();
     }
 
     public class ListerThings
