@@ -185,14 +185,14 @@ namespace GunMod
                     {
                         // The tag suffix is the core category name, e.g. the tag
                         // "GunModMCM_Pistols" targets "Pistols".
-                        var toRemove = ThingCategoryDef.Named(newCategory);
-                        if (toRemove == null)
+                        var category = ThingCategoryDef.Named(newCategory);
+                        if (category == null)
                         {
                             Log.Error($"GunMod :: InjectCategorizationIntoMods :: In {guns[i].defName}, could not find ThingCategoryDef named {newCategory} from weaponTag {categoryIdentifier}{newCategory}");
                         }
                         else
                         {
-                            CategoryHandler.AssociateDefAndCategory(guns[i], toRemove);
+                            CategoryHandler.AssociateDefAndCategory(guns[i], category);
                             removeList.Add(categoryIdentifier + newCategory);
                         }
                         
@@ -212,17 +212,17 @@ namespace GunMod
                     {
                         if (compat.CategoryLoader.Count > 0)
                         {
-                            foreach (var bungle in compat.CategoryLoader)
+                            foreach (var entry in compat.CategoryLoader)
                             {
-                                var catStr = DefDatabase<ThingCategoryDef>.GetNamedSilentFail(bungle.category);
-                                if (catStr != null && !bungle.targets.NullOrEmpty())
+                                var category = DefDatabase<ThingCategoryDef>.GetNamedSilentFail(entry.category);
+                                if (category != null && !entry.targets.NullOrEmpty())
                                 {
-                                    foreach (var newWeapon in bungle.targets)
+                                    foreach (var newWeapon in entry.targets)
                                     {
-                                        var weaponStr = DefDatabase<ThingDef>.GetNamedSilentFail(newWeapon);
-                                        if (weaponStr != null)
+                                        var weapon = DefDatabase<ThingDef>.GetNamedSilentFail(newWeapon);
+                                        if (weapon != null)
                                         {
-                                            CategoryHandler.AssociateDefAndCategory(weaponStr, catStr);
+                                            CategoryHandler.AssociateDefAndCategory(weapon, category);
                                         }
                                     }
                                 }

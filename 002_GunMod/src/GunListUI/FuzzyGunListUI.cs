@@ -19,9 +19,9 @@ namespace GunMod.GunListUI
             Text.Font = GameFont.Tiny;
 
             // drawing buttons to reverse and reject
-            float vSpace = rect.width - 2;
-            Rect tipRect = new Rect(rect.x + 1, rect.y + 1, vSpace / 2, 24);
-            if (Widgets.ButtonText(tipRect, "ClearAll".Translate().ToString(), true, true, true))
+            float buttonsWidth = rect.width - 2;
+            Rect buttonRect = new Rect(rect.x + 1, rect.y + 1, buttonsWidth / 2, 24);
+            if (Widgets.ButtonText(buttonRect, "ClearAll".Translate().ToString(), true, true, true))
             {
                 gunList.SetAllowAll(parentList);
                 // Clear first resets everything to allowed so the counts start full, then
@@ -31,8 +31,8 @@ namespace GunMod.GunListUI
                     Messages.Message("RF_WeaponTag_Message".Translate().ToString(), MessageTypeDefOf.RejectInput, true);
                 anyChanges = true;
             }
-            tipRect = new Rect(tipRect.xMax + 1, tipRect.y, vSpace / 2, 24);
-            if (Widgets.ButtonText(tipRect, "AllowAll".Translate().ToString(), true, true, true))
+            buttonRect = new Rect(buttonRect.xMax + 1, buttonRect.y, buttonsWidth / 2, 24);
+            if (Widgets.ButtonText(buttonRect, "AllowAll".Translate().ToString(), true, true, true))
             {
                 gunList.SetAllowAll(parentList);
                 anyChanges = true;
@@ -40,13 +40,13 @@ namespace GunMod.GunListUI
             Text.Font = GameFont.Small;
 
             // drawing list
-            rect.yMin = tipRect.yMax;
-            Rect outRect = new Rect(0, 0, rect.width - 16, viewHeight);
-            Widgets.BeginScrollView(rect, ref scrollPosition, outRect, true);
+            rect.yMin = buttonRect.yMax;
+            Rect viewRect = new Rect(0, 0, rect.width - 16, viewHeight);
+            Widgets.BeginScrollView(rect, ref scrollPosition, viewRect, true);
             // The listing is given an oversized rect and relies on the scroll view for clipping.
-            Rect viewRect = new Rect(0, 0, 9999, 9999);
-            Listing_TreeFuzzyGunList listing = new Listing_TreeFuzzyGunList(viewRect, gunList, parentList);
-            listing.Begin(viewRect);
+            Rect listingRect = new Rect(0, 0, 9999, 9999);
+            Listing_TreeFuzzyGunList listing = new Listing_TreeFuzzyGunList(listingRect, gunList, parentList);
+            listing.Begin(listingRect);
             listing.ColumnWidth = (rect.width - 24);
             TreeNode_ThingCategory root = DefDatabase<ThingCategoryDef>.GetNamed("Weapons", true).treeNode;     // Getting the root node for the ThingCategoryDef tree
             listing.DoCategoryChildren(root, 0, ref anyChanges, openMask, ref inFocus);  // Drawing the gunList
@@ -98,7 +98,7 @@ namespace GunMod.GunListUI
         public void DoCategory(TreeNode_ThingCategory node, int indentLevel, ref bool anyChanges, int openMask, ref ThingDef inFocus)
         {
             base.OpenCloseWidget(node, indentLevel, openMask);
-            CatPreviousProperties ppd = CatPropertyCaching.GetDef(node.catDef);
+            CatPreviousProperties previousProperties = CatPropertyCaching.GetDef(node.catDef);
 
             // pull and inheritance, or push, or toggle.
             bool active = gunList.AllowanceStateOf(node.catDef) == MultiCheckboxState.Off;
@@ -120,15 +120,15 @@ namespace GunMod.GunListUI
             }
 
             // set GUI color to inactive if check box is marked off
-            Color tempColorB = GUI.color;
-            Color tempColor = GUI.contentColor;
+            Color originalColor = GUI.color;
+            Color originalContentColor = GUI.contentColor;
             if (active)
             {
                 GUI.color = Dialog_GunList.InactiveColor;
                 GUI.contentColor = Dialog_GunList.InactiveColor;
             }
             // drawing tip region, text anchor, and rects
-            TooltipHandler.TipRegion(rowRect, "[" + ppd.modName + "]: " + node.LabelCap);
+            TooltipHandler.TipRegion(rowRect, "[" + previousProperties.modName + "]: " + node.LabelCap);
             rowRect.width = base.LabelWidth;
             Text.Anchor = TextAnchor.MiddleLeft;
             rowRect.yMax += 5;
@@ -139,8 +139,8 @@ namespace GunMod.GunListUI
             // resetting GUI color
             if (active)
             {
-                GUI.color = tempColorB;
-                GUI.contentColor = tempColor;
+                GUI.color = originalColor;
+                GUI.contentColor = originalContentColor;
             }
             base.EndLine();
 
@@ -153,26 +153,25 @@ namespace GunMod.GunListUI
 
         private void DoThingDef(ThingDef def, int nestLevel, ref bool anyChanges, ref ThingDef inFocusRef)
         {
-            DefPreviousProperties ppd = DefPropertyCaching.GetDef(def);
+            DefPreviousProperties previousProperties = DefPropertyCaching.GetDef(def);
 
             string tooltip = string.Concat(
-                "[" + ppd.modName + "]: ",
+                "[" + previousProperties.modName + "]: ",
                 def.weaponTags.NullOrEmpty() ? "" : string.Join(", ", def.weaponTags.ToArray()));
 
             float rowHeight = (def == inFocusRef) ? 32 : lineHeight;
             Rect rect = new Rect(0, curY - verticalSpacing / 2, base.ColumnWidth, rowHeight + verticalSpacing);
             bool active = gunList.Allows(def);
-            bool initial = active;
 
             if (Mouse.IsOver(rect))
             {
                 GUI.DrawTexture(rect, TexUI.HighlightTex);
                 // The hovered weapon becomes the focused one and its row grows to 32; when the
-                // mouse leaves, focus is released and the row is drawn at 20.
+                // mouse leaves, focus is released and the row is drawn at lineHeight.
                 inFocusRef = def;
                 if (Widgets.ButtonInvisible(rect))
                 {
-                    active = !initial;
+                    active = !active;
                     gunList.SetAllow(def, active, WeaponTagRemoveMode.ForceRemove);
                     anyChanges = true;
                     if (active)
@@ -184,11 +183,11 @@ namespace GunMod.GunListUI
             else if (def == inFocusRef)
             {
                 inFocusRef = null;
-                rowHeight = 20;
+                rowHeight = lineHeight;
             }
 
             // drawing text
-            Color tempColor = GUI.contentColor;
+            Color originalContentColor = GUI.contentColor;
             if (!active)
             {
                 // Disallowed weapons carrying a tag no pawn kind can still use are shown in red so
@@ -203,27 +202,27 @@ namespace GunMod.GunListUI
                 }
             }
 
-            float num = (base.XAtIndentLevel(nestLevel) + 18f);
-            Rect icon = new Rect(num, curY, rowHeight, rowHeight);
+            float left = (base.XAtIndentLevel(nestLevel) + 18f);
+            Rect icon = new Rect(left, curY, rowHeight, rowHeight);
             if (def.DrawMatSingle != null && def.DrawMatSingle.mainTexture != null)
             {
                 Widgets.ThingIcon(icon, def);
             }
-            num = (icon.xMax + 10f);
-            Rect label1 = new Rect(0, curY, base.ColumnWidth, rowHeight);
-            label1.xMin = num;
-            TooltipHandler.TipRegion(label1, tooltip);
+            left = (icon.xMax + 10f);
+            Rect labelRect = new Rect(0, curY, base.ColumnWidth, rowHeight);
+            labelRect.xMin = left;
+            TooltipHandler.TipRegion(labelRect, tooltip);
             // swap label to left aligned list
             Text.Anchor = TextAnchor.MiddleLeft;
-            label1.width = base.LabelWidth;
-            label1.yMax += 5;
-            label1.yMin -= 5;
+            labelRect.width = base.LabelWidth;
+            labelRect.yMax += 5;
+            labelRect.yMin -= 5;
             // Drawing text label
-            Widgets.Label(label1, def.LabelCap);
+            Widgets.Label(labelRect, def.LabelCap);
             Text.Anchor = TextAnchor.UpperLeft;
             if (!active)
             {
-                GUI.contentColor = tempColor;
+                GUI.contentColor = originalContentColor;
             }
 
             // The row height is added manually because this method does not call EndLine.
