@@ -19,10 +19,10 @@ namespace AntiMateriel
             base.Impact(hitThing);
             // Without this subclass in the def, the cast yields null and only the normal hit
             // applies.
-            ProjectileProperties properties = (base.def.projectile as ProjectileProperties);
+            ProjectileProperties properties = base.def.projectile as ProjectileProperties;
             // Base impact may already destroy the target, so the extra hit is skipped then;
             // non-buildings get none.
-            if (properties != null && hitThing != null && !hitThing.Destroyed && (hitThing as Building) != null )
+            if (properties != null && hitThing != null && !hitThing.Destroyed && hitThing is Building)
             {
                 hitThing.TakeDamage(new DamageInfo(base.def.projectile.damageDef, properties.damageAmountAntiMateriel, base.ArmorPenetration, this.ExactRotation.eulerAngles.y, launcher, null, equipmentDef, DamageInfo.SourceCategory.ThingOrUnknown, null));
             }

@@ -71,20 +71,19 @@ namespace GunMod
             nukeDisallowed.CustomDrawer = delegate (Rect rect)
             {
                 bool wasClicked = false;
-                Color temp = GUI.color;
+                Color originalColor = GUI.color;
                 // The first click only arms the purge and turns the button red with a warning; the
                 // purge itself runs in SettingsChanged.
                 if (nukeDisallowed)
                 {
                     GUI.color = Color.red;
                 }
-                Rect textRect = new Rect(rect.x, rect.y, rect.width, rect.height);
-                if (Widgets.ButtonText(textRect, nukeDisallowed ? "RF_ToggleClearDisallowed_Warning".Translate() : "RF_Nuke".Translate()))
+                if (Widgets.ButtonText(rect, nukeDisallowed ? "RF_ToggleClearDisallowed_Warning".Translate() : "RF_Nuke".Translate()))
                 {
                     nukeDisallowed.Value = !nukeDisallowed.Value;
                     wasClicked = true;
                 }
-                GUI.color = temp;
+                GUI.color = originalColor;
                 // Returning true tells HugsLib the value changed, so the settings get committed.
                 return wasClicked;
             };
@@ -106,11 +105,9 @@ namespace GunMod
             gunList.CustomDrawer = (rect) =>
             {
                 // draw button, open new window when clicked
-                Rect textRect = new Rect(rect.x, rect.y, rect.width, rect.height);
-                if (Widgets.ButtonText(textRect, "RF_GunListPopup".Translate()))
+                if (Widgets.ButtonText(rect, "RF_GunListPopup".Translate()))
                 {
-                    Dialog_GunList newDialog = new Dialog_GunList();
-                    Find.WindowStack.Add(newDialog);
+                    Find.WindowStack.Add(new Dialog_GunList());
                 }
                 // when selections made, reset weapon generation
                 if (anyChanges)
@@ -149,7 +146,7 @@ namespace GunMod
                     {
                         levelParts.Add(level.butcherBodyPart.thing);
                     }
-                    return levelParts.Count > 0 ? levelParts as IEnumerable<ThingDef> : Enumerable.Empty<ThingDef>();
+                    return levelParts.Count > 0 ? levelParts : Enumerable.Empty<ThingDef>();
                 });
                 var turretWeapons = DefDatabase<ThingDef>.AllDefs.Where(x => (x.building != null) && (x.building.turretGunDef != null)).Select(x => x.building.turretGunDef);
 

@@ -130,8 +130,7 @@ namespace GunMod
                 bool result = true;
                 foreach (var def in list)
                 {
-                    bool success = AttemptRemove(def, mode);
-                    result &= success;
+                    result &= AttemptRemove(def, mode);
                 }
                 return result;
             }
@@ -165,8 +164,7 @@ namespace GunMod
                 bool result = true;
                 foreach (var weaponTag in def.weaponTags.Distinct())
                 {
-                    bool success = WeaponTagCaching.AttemptRemove(weaponTag);
-                    result &= success;
+                    result &= WeaponTagCaching.AttemptRemove(weaponTag);
                 }
                 return result;
             }

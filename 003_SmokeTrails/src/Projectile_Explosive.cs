@@ -14,23 +14,23 @@ namespace SmokeTrails
 
         private void Initialize()
         {
-            ProjectileProperties pp = this.def.projectile as ProjectileProperties;
-            this.smokeIntensityRange = pp.smokeIntensityRange;
+            ProjectileProperties properties = this.def.projectile as ProjectileProperties;
+            this.smokeIntensityRange = properties.smokeIntensityRange;
             // Thresholds are counted down in ticksToImpact: with 40 starting ticks and start 2,
             // smoke begins once 38 ticks remain.
-            ticksToSmokeStart = (int)StartingTicksToImpact - pp.smokeTickStart;
-            ticksToApex = (int)StartingTicksToImpact - pp.smokeTickApex;
-            ticksToSmokeEnd = (int)StartingTicksToImpact - pp.smokeTickEnd;
+            ticksToSmokeStart = (int)StartingTicksToImpact - properties.smokeTickStart;
+            ticksToApex = (int)StartingTicksToImpact - properties.smokeTickApex;
+            ticksToSmokeEnd = (int)StartingTicksToImpact - properties.smokeTickEnd;
 
             initialized = true;
         }
 
-        private Vector3 PreviousPosition(float i)
+        private Vector3 PreviousPosition(float ticksBack)
         {
-            // Position i ticks back along the straight origin-destination line, so puffs land
-            // slightly behind the shell.
-            Vector3 current = (this.destination - this.origin) * (1.0f - (float)(this.ticksToImpact + i) / (float)this.StartingTicksToImpact);
-            return this.origin + current + Vector3.up * this.def.Altitude;
+            // Position ticksBack ticks back along the straight origin-destination line, so puffs
+            // land slightly behind the shell.
+            Vector3 offset = (this.destination - this.origin) * (1.0f - (this.ticksToImpact + ticksBack) / this.StartingTicksToImpact);
+            return this.origin + offset + Vector3.up * this.def.Altitude;
         }
 
         public override void Tick()
@@ -49,12 +49,12 @@ namespace SmokeTrails
             if (this.ticksToImpact >= ticksToApex)
             {
                 MoteMaker.ThrowSmoke(PreviousPosition(Rand.Range(1.5f, 2.5f)), this.Map,
-                    smokeIntensityRange.LerpThroughRange(1.0f - ((float)(ticksToImpact - ticksToApex) / (float)(ticksToSmokeStart - ticksToApex))));
+                    smokeIntensityRange.LerpThroughRange(1.0f - ((float)(ticksToImpact - ticksToApex) / (ticksToSmokeStart - ticksToApex))));
             }
             else
             {
                 MoteMaker.ThrowSmoke(PreviousPosition(Rand.Range(1.5f, 2.5f)), this.Map,
-                    smokeIntensityRange.LerpThroughRange((float)(ticksToImpact - ticksToSmokeEnd) / (float)(ticksToApex - ticksToSmokeEnd)));
+                    smokeIntensityRange.LerpThroughRange((float)(ticksToImpact - ticksToSmokeEnd) / (ticksToApex - ticksToSmokeEnd)));
             }
         }
     }
