@@ -23,9 +23,9 @@ namespace GunMod
 
         public static IEnumerable<ThingDef> DescendantThingDefs(this ThingCategoryDef def, Func<ThingDef, bool> defPredicate, Func<ThingCategoryDef, bool> categoryPredicate)
         {
-            foreach (var cat in def.DescendantCategoryDefs(categoryPredicate).SelectMany(x => x.childThingDefs.Where(defPredicate)))
+            foreach (var thingDef in def.DescendantCategoryDefs(categoryPredicate).SelectMany(x => x.childThingDefs.Where(defPredicate)))
             {
-                yield return cat;
+                yield return thingDef;
             }
         }
 
@@ -57,9 +57,9 @@ namespace GunMod
         /// </summary>
         public static IEnumerable<ThingDef> ThisAndDescendantThingDefs(this ThingCategoryDef def, Func<ThingDef, bool> defPredicate, Func<ThingCategoryDef, bool> categoryPredicate)
         {
-            foreach (var cat in def.ThisAndDescendantCategoryDefs(categoryPredicate).SelectMany(x => x.childThingDefs.Where(defPredicate)))
+            foreach (var thingDef in def.ThisAndDescendantCategoryDefs(categoryPredicate).SelectMany(x => x.childThingDefs.Where(defPredicate)))
             {
-                yield return cat;
+                yield return thingDef;
             }
         }
 
